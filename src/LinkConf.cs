@@ -120,8 +120,9 @@ namespace SFCardViewer
 									cont = 0;
 									// Reads at most MAX_LINK_COUNT (100) lines after [Link]; lines
 									// not starting with "No" also use up the count, and any
-									// further lines fall through to the outer loop.
-									while (cont < MAX_LINK_COUNT)
+									// further lines fall through to the outer loop. It stops before
+									// the next section header, which the outer switch then reads.
+									while (cont < MAX_LINK_COUNT && sr.Peek() != '[')
 									{
 										if ((data = ReadLine(sr)) != null)
 										{
@@ -166,13 +167,6 @@ namespace SFCardViewer
 												}
 												cont++;
 											}
-											else if (data.StartsWith("["))
-											{
-												// A section header ends the link block, but it has
-												// already been consumed, so the outer switch never
-												// sees it and that section is skipped.
-												break;
-											}
 											else
 											{
 												cont++;
@@ -185,34 +179,26 @@ namespace SFCardViewer
 									}
 									break;
 								case "[Configuration]":
-									// Runs to the end of the file or to the next "[" line; that
-									// header is consumed here, so its section is not parsed.
-									while ((data = ReadLine(sr)) != null)
+									// Runs to the end of the file or up to the next "[" line; that
+									// header is left for the outer switch.
+									while (sr.Peek() != '[' && (data = ReadLine(sr)) != null)
 									{
 										delim = new char[]{'='};
 										val = data.Split(delim, 2);
 										if (val.Length == 2)
 										{
 											confArray.Add(new ConfData(val[0], val[1]));
-										}
-										if (data.StartsWith("["))
-										{
-											break;
 										}
 									}
 									break;
 								case "[Debug]":
-									while ((data = ReadLine(sr)) != null)
+									while (sr.Peek() != '[' && (data = ReadLine(sr)) != null)
 									{
 										delim = new char[]{'='};
 										val = data.Split(delim, 2);
 										if (val.Length == 2)
 										{
 											confArray.Add(new ConfData(val[0], val[1]));
-										}
-										if (data.StartsWith("["))
-										{
-											break;
 										}
 									}
 									break;

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.Text;
+using System.IO;
+using System.Diagnostics;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
@@ -64,7 +66,10 @@ namespace SFCardViewer
 			}
 		}
 
-		// ポーリングのタイムアウト (ミリ秒)
+		// リンク・設定ファイル (exe と同じフォルダ)
+		private const string LinkConfFileName = "LinkConf.ini";
+		// ポーリングのタイムアウト (ミリ秒): 設定ファイルの [Configuration] の値、無ければ既定値
+		private const string PollingTimeoutKey = "PollingTimeout";
 		private const int DefaultPollingTimeout = 600000;
 
 		// CardIO.ChangeEventArgs.Causes の順
@@ -89,11 +94,14 @@ namespace SFCardViewer
 			"リーダーライタが切断されました。"
 		};
 
+		private LinkConf linkConf;
 		private CardIO cardIO;
 		private int pollingTimeout = DefaultPollingTimeout;
 		// 表示中のカードの IDm (ポーリングスレッドだけが使う)
 		private string shownIdm = null;
 
+		private System.Windows.Forms.MenuStrip menuStripMain;
+		private System.Windows.Forms.ToolStripMenuItem menuLink;
 		private System.Windows.Forms.Label labelBalance;
 		private System.Windows.Forms.Button buttonRestart;
 		private System.Windows.Forms.ListView listViewHistory;
@@ -142,6 +150,8 @@ namespace SFCardViewer
 		/// </summary>
 		private void InitializeComponent()
 		{
+			this.menuStripMain = new System.Windows.Forms.MenuStrip();
+			this.menuLink = new System.Windows.Forms.ToolStripMenuItem();
 			this.labelBalance = new System.Windows.Forms.Label();
 			this.buttonRestart = new System.Windows.Forms.Button();
 			this.listViewHistory = new System.Windows.Forms.ListView();
@@ -154,7 +164,23 @@ namespace SFCardViewer
 			this.columnBalance = new System.Windows.Forms.ColumnHeader();
 			this.columnMemo = new System.Windows.Forms.ColumnHeader();
 			this.labelStatus = new System.Windows.Forms.Label();
+			this.menuStripMain.SuspendLayout();
 			this.SuspendLayout();
+			// 
+			// menuStripMain
+			// 
+			this.menuStripMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+																						   this.menuLink});
+			this.menuStripMain.Location = new System.Drawing.Point(0, 0);
+			this.menuStripMain.Name = "menuStripMain";
+			this.menuStripMain.Size = new System.Drawing.Size(760, 24);
+			this.menuStripMain.TabIndex = 4;
+			// 
+			// menuLink
+			// 
+			this.menuLink.Name = "menuLink";
+			this.menuLink.Size = new System.Drawing.Size(60, 20);
+			this.menuLink.Text = "リンク(&L)";
 			// 
 			// labelBalance
 			// 
@@ -258,21 +284,50 @@ namespace SFCardViewer
 			this.Controls.Add(this.listViewHistory);
 			this.Controls.Add(this.buttonRestart);
 			this.Controls.Add(this.labelBalance);
+			this.Controls.Add(this.menuStripMain);
+			this.MainMenuStrip = this.menuStripMain;
 			this.Name = "MainForm";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "SFCard Viewer 2";
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
+			this.menuStripMain.ResumeLayout(false);
+			this.menuStripMain.PerformLayout();
 			this.ResumeLayout(false);
+			this.PerformLayout();
 
 		}
 		#endregion
 
 		/// <summary>
-		/// カードのポーリングを始める。Change と Error は Start の前に登録する。
+		/// 設定ファイルを読み、リンクのメニューを作り、カードのポーリングを始める。
+		/// Change と Error は Start の前に登録する。
 		/// </summary>
 		private void MainForm_Load(object sender, System.EventArgs e)
 		{
+			linkConf = new LinkConf(Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), LinkConfFileName));
+			linkConf.Load();
+			for (int i = 0; i < linkConf.Count; i++)
+			{
+				// "-" は区切り線
+				if (linkConf.Url(i) == "-")
+				{
+					menuLink.DropDownItems.Add(new ToolStripSeparator());
+				}
+				else
+				{
+					ToolStripMenuItem item = new ToolStripMenuItem(linkConf.Text(i));
+					item.Tag = linkConf.Url(i);
+					item.Click += new System.EventHandler(this.menuLinkItem_Click);
+					menuLink.DropDownItems.Add(item);
+				}
+			}
+			int timeout;
+			if (int.TryParse(linkConf.Conf(PollingTimeoutKey), out timeout) && timeout > 0)
+			{
+				pollingTimeout = timeout;
+			}
+
 			cardIO = new CardIO();
 			cardIO.Change += new CardIO.OnChange(cardIO_Change);
 			cardIO.Error += new CardIO.OnError(cardIO_Error);
@@ -286,6 +341,30 @@ namespace SFCardViewer
 		{
 			cardIO.Stop();
 			cardIO.Dispose();
+		}
+
+		/// <summary>
+		/// リンク先をブラウザで開く
+		/// </summary>
+		private void menuLinkItem_Click(object sender, System.EventArgs e)
+		{
+			string url = (string)((ToolStripItem)sender).Tag;
+			try
+			{
+				// Mono 6.6 以降の Process.Start(url) は Linux で URL を開けないので、xdg-open に渡す
+				if (Environment.OSVersion.Platform == PlatformID.Unix)
+				{
+					Process.Start("xdg-open", url);
+				}
+				else
+				{
+					Process.Start(url);
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, url + "\n" + ex.Message, "SFCard Viewer 2", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 
 		private void buttonRestart_Click(object sender, System.EventArgs e)

@@ -48,9 +48,10 @@ namespace SFCardViewer.Tests
 				}
 			};
 			card.Start(timeout);
-			Assert.True(done.WaitOne(10000));
+			bool raised = done.WaitOne(10000);
 			card.Stop();
 			card.Dispose();
+			Assert.True(raised);
 			return error;
 		}
 
@@ -76,9 +77,10 @@ namespace SFCardViewer.Tests
 			};
 			card.Error += delegate { };
 			card.Start(60000);
-			Assert.True(found.WaitOne(10000));
+			bool raised = found.WaitOne(10000);
 			card.Stop();
 			card.Dispose();
+			Assert.True(raised);
 
 			Assert.Equal(2, logs.Length);
 			Assert.Equal("2026/12/10", logs[0].Date);
@@ -126,16 +128,17 @@ namespace SFCardViewer.Tests
 				}
 			};
 			card.Start(300);
-			Assert.True(timedOut.WaitOne(10000));
-			Assert.False(card.IsActive);
+			bool raised = timedOut.WaitOne(10000);
+			bool paused = !card.IsActive;
 			card.Restart(60000);
-			Assert.True(card.IsActive);
+			bool active = card.IsActive;
 			card.Stop();
 			card.Dispose();
+			Assert.True(raised && paused && active);
 		}
 
 		[Fact]
-		public void MainWindowListsTheCardsRows()
+		public void MainWindowListsTheCardsRowsAndLinks()
 		{
 			PutCard("2026/12/10\t1\tＪＲ東\t東京\t1\tＪＲ東\t新宿\t0\t1640\t",
 				"2026/12/09\t0\t東急\t渋谷\t0\t都営\t大手町\t360\t1640\t");
@@ -143,14 +146,26 @@ namespace SFCardViewer.Tests
 			{
 				ListView list = (ListView)form.Controls.Find("listViewHistory", false)[0];
 				Control balance = form.Controls.Find("labelBalance", false)[0];
+				MenuStrip menu = (MenuStrip)form.Controls.Find("menuStripMain", false)[0];
 				form.Show();
-				DateTime limit = DateTime.Now.AddSeconds(10);
-				while (list.Items.Count == 0 && DateTime.Now < limit)
+				try
 				{
-					Application.DoEvents();
-					Thread.Sleep(20);
+					DateTime limit = DateTime.Now.AddSeconds(10);
+					while (list.Items.Count == 0 && DateTime.Now < limit)
+					{
+						Application.DoEvents();
+						Thread.Sleep(20);
+					}
+					// 出荷する設定ファイル (exe の横) のリンク: 3 件と区切り線
+					ToolStripItemCollection links = ((ToolStripMenuItem)menu.Items[0]).DropDownItems;
+					Assert.Equal(4, links.Count);
+					Assert.IsType<ToolStripSeparator>(links[2]);
 				}
-				form.Close();
+				finally
+				{
+					// ポーリングを止める
+					form.Close();
+				}
 
 				Assert.Equal(2, list.Items.Count);
 				Assert.Equal(new string[] { "2026/12/10", "ＪＲ東", "東京 [定]", "ＪＲ東", "新宿 [定]", "0", "1,640", "" },
