@@ -94,7 +94,6 @@ namespace SFCardViewer
 			"リーダーライタが切断されました。"
 		};
 
-		private LinkConf linkConf;
 		private CardIO cardIO;
 		private int pollingTimeout = DefaultPollingTimeout;
 		// 表示中のカードの IDm (ポーリングスレッドだけが使う)
@@ -305,7 +304,7 @@ namespace SFCardViewer
 		/// </summary>
 		private void MainForm_Load(object sender, System.EventArgs e)
 		{
-			linkConf = new LinkConf(Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), LinkConfFileName));
+			LinkConf linkConf = new LinkConf(Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), LinkConfFileName));
 			linkConf.Load();
 			for (int i = 0; i < linkConf.Count; i++)
 			{
