@@ -194,9 +194,7 @@ namespace SFCardViewer
 		/// </summary>
 		public static string GetMemo(byte[] ucMemo)
 		{
-			// Unlike the name fields, the memo is decoded in full with no cut at zero, so any
-			// trailing zero bytes end up in the string as NUL characters.
-			return MainForm.StringEncoding.GetString(ucMemo);
+			return ByteArrayToString(ucMemo);
 		}
 
 

@@ -417,8 +417,6 @@ namespace SFCardViewer
 		{
 			string text = ErrorMessages[(int)args.Cause] + " " + args.ErrorCode + " " + sender.DLLVersion;
 			bool timeout = (args.Cause == CardIO.ErrorEventArgs.Causes.PollingTimeout);
-			// エラーコードは取得のたびに前の値を入れ子にするので、表示したら消す
-			sender.ErrorCodes = "";
 			BeginInvoke((MethodInvoker)delegate
 			{
 				labelStatus.Text = text;
@@ -446,7 +444,7 @@ namespace SFCardViewer
 					StationText(log.OutStationName, log.OutTeikiMode),
 					log.Expense.ToString("#,0"),
 					log.Balance.ToString("#,0"),
-					log.Memo.TrimEnd('\0')}));
+					log.Memo}));
 			}
 			listViewHistory.EndUpdate();
 			labelBalance.Text = "残額 : " + (logs.Length > 0 ? logs[0].Balance.ToString("#,0") + " 円" : "");

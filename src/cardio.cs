@@ -135,6 +135,9 @@ namespace SFCardViewer {
 		// IDisposable
 		protected virtual void Dispose(bool disposing) {
 			// On the finalizer path (disposing false) the timer is only dropped, not disposed.
+			if (disposing && timer != null) {
+				Stop();
+			}
 			lock (this) {
 				if (timer != null) {
 					try {
@@ -240,6 +243,7 @@ namespace SFCardViewer {
 				if(!pasoriFound) {
 					if(FeliCaIO.OpenReaderWriter()==0) {
 						// PaSoRi の使用権行使失敗
+						ErrorCodes = "";
 						GetErrorCodes();
 
 						Error(this, 
@@ -390,6 +394,7 @@ namespace SFCardViewer {
 											++EntryCount;
 										}
 										else {
+											ErrorCodes = "";
 											GetErrorCodes();
 											Error(this, 
 												new ErrorEventArgs(ErrorEventArgs.Causes.Read, 
@@ -408,6 +413,7 @@ namespace SFCardViewer {
 									EntryCount = 0;
 									if(!DeviceCheck()) {
 										//PaSoRiの切断を検出
+										ErrorCodes = "";
 										GetErrorCodes();
 										Error(this, 
 											new ErrorEventArgs(ErrorEventArgs.Causes.PaSoRiDisconnected, 
@@ -438,7 +444,9 @@ namespace SFCardViewer {
 			stopFlag = true;
 		}
 		public void Start(int timeout) {
-			if(heart == null) {
+			// A new thread is started after Stop, or when the last one has ended.
+			if(heart == null || !heart.IsAlive) {
+				stopFlag = false;
 				heart = new Thread(new ThreadStart(PollingStart));
 				heart.Name = "PollingThread";
 				heart.IsBackground = true;
@@ -462,8 +470,9 @@ namespace SFCardViewer {
 							Monitor.Pulse(this);
 						}
 					}
-					Reset();
+					// The stop flag is set before the interrupt, so the interrupted thread sees it.
 					PollingStop();
+					Reset();
 					// If the thread has not finished within 500 ms, it is aborted.
 					if (!heart.Join(500)) {
 						heart.Abort();
@@ -510,8 +519,8 @@ namespace SFCardViewer {
 		private void GetErrorCodes() {
 			int errorcode=0;
 			FeliCaIO.GetLastErrorCode(ref errorcode);
-			// ErrorCodes is not cleared first, so repeated calls nest earlier text. For example,
-			// last error 5 with ErrorCodes "12" gives "( エラーコード : 5 ; 12 ) ".
+			// The caller sets ErrorCodes to its own code, or clears it, first. For example, last
+			// error 5 with ErrorCodes "12" gives "( エラーコード : 5 ; 12 ) ".
 			this.ErrorCodes = "( エラーコード : " + errorcode.ToString() + " ; " + ErrorCodes + " ) ";
 		}
 		/* バージョン情報からバージョンを文字列に変換 */

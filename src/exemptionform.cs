@@ -48,9 +48,9 @@ namespace SFCardViewer
 		protected override void OnPaintBackground(PaintEventArgs pevent)
 		{
 			base.OnPaintBackground (pevent);
-			// Under high contrast, the background image is drawn explicitly at the top-left at its
+			// Under high contrast, the background image, if any, is drawn explicitly at the top-left at its
 			// own size, after the base painting.
-			if (SystemInformation.HighContrast == true) {
+			if (SystemInformation.HighContrast == true && this.BackgroundImage != null) {
 				pevent.Graphics.DrawImage(this.BackgroundImage, 0, 0, 
 										  this.BackgroundImage.Width, 
 										  this.BackgroundImage.Height);

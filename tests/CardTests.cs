@@ -32,16 +32,20 @@ namespace SFCardViewer.Tests
 			File.WriteAllText(Path.Combine(reader, "card.txt"), string.Join("\n", lines) + "\n", MainForm.StringEncoding);
 		}
 
-		// 最初の Error を待つ
+		// 2 回目の Error を待つ (エラーコードは 1 回目と同じで、前の値を入れ子にしない)
 		private static CardIO.ErrorEventArgs WaitError(int timeout)
 		{
-			CardIO.ErrorEventArgs error = null;
+			CardIO.ErrorEventArgs first = null, error = null;
 			ManualResetEvent done = new ManualResetEvent(false);
 			CardIO card = new CardIO();
 			card.Change += delegate { };
 			card.Error += delegate(CardIO sender, CardIO.ErrorEventArgs args)
 			{
-				if (error == null)
+				if (first == null)
+				{
+					first = args;
+				}
+				else if (error == null)
 				{
 					error = args;
 					done.Set();
@@ -52,6 +56,7 @@ namespace SFCardViewer.Tests
 			card.Stop();
 			card.Dispose();
 			Assert.True(raised);
+			Assert.Equal(first.ErrorCode, error.ErrorCode);
 			return error;
 		}
 
@@ -92,7 +97,7 @@ namespace SFCardViewer.Tests
 			Assert.Equal("渋谷", logs[0].OutStationName);
 			Assert.Equal(210, logs[0].Expense);
 			Assert.Equal(1790, logs[0].Balance);
-			Assert.Equal("チャージ", logs[0].Memo.TrimEnd('\0'));
+			Assert.Equal("チャージ", logs[0].Memo);
 			Assert.Equal("品川", logs[1].OutStationName);
 			Assert.Equal(-2000, logs[1].Expense);
 		}
@@ -119,7 +124,14 @@ namespace SFCardViewer.Tests
 		{
 			CardIO card = new CardIO();
 			ManualResetEvent timedOut = new ManualResetEvent(false);
-			card.Change += delegate { };
+			ManualResetEvent polling = new ManualResetEvent(false);
+			card.Change += delegate(CardIO sender, CardIO.ChangeEventArgs args)
+			{
+				if (args.Cause == CardIO.ChangeEventArgs.Causes.PollingStart)
+				{
+					polling.Set();
+				}
+			};
 			card.Error += delegate(CardIO sender, CardIO.ErrorEventArgs args)
 			{
 				if (args.Cause == CardIO.ErrorEventArgs.Causes.PollingTimeout)
@@ -132,9 +144,14 @@ namespace SFCardViewer.Tests
 			bool paused = !card.IsActive;
 			card.Restart(60000);
 			bool active = card.IsActive;
+			// 止めたあとの Start でポーリングをやり直す
+			card.Stop();
+			polling.Reset();
+			card.Start(60000);
+			bool started = polling.WaitOne(10000);
 			card.Stop();
 			card.Dispose();
-			Assert.True(raised && paused && active);
+			Assert.True(raised && paused && active && started);
 		}
 
 		[Fact]
