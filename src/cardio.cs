@@ -16,7 +16,7 @@ namespace SFCardViewer {
 		public event OnError Error;
         
 		/// <summary>
-		/// Change event escription of Change itself
+		/// Arguments of the Change event
         /// </summary>
 		public class ChangeEventArgs : EventArgs {
 			public enum Causes {
@@ -37,7 +37,7 @@ namespace SFCardViewer {
 			} 
 		}
 		/// <summary>
-		/// Error event escription of Error itself
+		/// Arguments of the Error event
         /// </summary>
 		public class ErrorEventArgs : EventArgs {
 			public enum Causes {
@@ -66,7 +66,7 @@ namespace SFCardViewer {
 		}
 		// フィールド
         private string errorCodes = "";
-		private Thread heart = null;
+		private Thread pollingThread = null;
 		private System.Threading.Timer timer;
 		/// <summary>
 		/// Each OpenCard call fills these with the card's 8-byte identifiers. GetIdm returns this
@@ -128,7 +128,7 @@ namespace SFCardViewer {
 			// Infinite). When it fires, polling pauses.
 			timer = new System.Threading.Timer(new TimerCallback(PollingTimeout), this, Timeout.Infinite, Timeout.Infinite);
 		}
-		// Desctructor
+		// Destructor
 		~CardIO() {
 			Dispose(false);
 		}
@@ -280,8 +280,8 @@ namespace SFCardViewer {
 				// full second. The finally restores the 1000 ms set in InitializeLibrary.
 				FeliCaIO.SetTimeOut(100);
 				try {
-					byte	dummy;
-					return (FeliCaIO.IsReaderWriterConnected(out dummy)!=0 && dummy!=0);
+					byte	connected;
+					return (FeliCaIO.IsReaderWriterConnected(out connected)!=0 && connected!=0);
 				}
 				finally {
 					FeliCaIO.SetTimeOut(1000);
@@ -326,7 +326,7 @@ namespace SFCardViewer {
 						try {
 							Change(this, new ChangeEventArgs(ChangeEventArgs.Causes.PollingStart));
 
-							int EntryCount=0;
+							int readFailureCount=0;
 							// Each pass sleeps at least 50 ms, so 1000 passes take at least 50 s.
 							// After that MaxPollingCount is raised, and the reader is closed and
 							// reopened.
@@ -335,7 +335,7 @@ namespace SFCardViewer {
 								if (FeliCaIO.OpenCard(idm, pmm) == 1) {
 									//カード読み込み
 									if (FeliCaIO.ReadCard() == 1) {
-										EntryCount = 0;
+										readFailureCount = 0;
 										FeliCaIO.ClearErrorCodes();
 
 										//グローバルヒストリリストの要素数の取得
@@ -390,8 +390,8 @@ namespace SFCardViewer {
 										// The first three consecutive failures are retried
 										// silently. Every further failure raises Read until a read
 										// succeeds or the card leaves.
-										if(EntryCount<3) {
-											++EntryCount;
+										if(readFailureCount<3) {
+											++readFailureCount;
 										}
 										else {
 											ErrorCodes = "";
@@ -410,7 +410,7 @@ namespace SFCardViewer {
 									}
 
 									//カード未検出の場合,PaSoRi の動作をチェックする
-									EntryCount = 0;
+									readFailureCount = 0;
 									if(!DeviceCheck()) {
 										//PaSoRiの切断を検出
 										ErrorCodes = "";
@@ -445,14 +445,14 @@ namespace SFCardViewer {
 		}
 		public void Start(int timeout) {
 			// A new thread is started after Stop, or when the last one has ended.
-			if(heart == null || !heart.IsAlive) {
+			if(pollingThread == null || !pollingThread.IsAlive) {
 				stopFlag = false;
-				heart = new Thread(new ThreadStart(PollingStart));
-				heart.Name = "PollingThread";
-				heart.IsBackground = true;
+				pollingThread = new Thread(new ThreadStart(PollingStart));
+				pollingThread.Name = "PollingThread";
+				pollingThread.IsBackground = true;
 				// The thread is a background thread, so it never keeps the process alive.
-				heart.SetApartmentState(ApartmentState.STA);
-				heart.Start();
+				pollingThread.SetApartmentState(ApartmentState.STA);
+				pollingThread.Start();
 			}
 			// This rearms the one-shot timeout on every Start, including when the thread already
 			// exists.
@@ -460,7 +460,7 @@ namespace SFCardViewer {
 		}
 		public void Stop() {
 			timer.Change(Timeout.Infinite, Timeout.Infinite);
-			if (heart != null) {
+			if (pollingThread != null) {
 				try {
 					// A paused thread is woken first so it can leave Monitor.Wait and observe the
 					// reset and stop.
@@ -474,11 +474,11 @@ namespace SFCardViewer {
 					PollingStop();
 					Reset();
 					// If the thread has not finished within 500 ms, it is aborted.
-					if (!heart.Join(500)) {
-						heart.Abort();
+					if (!pollingThread.Join(500)) {
+						pollingThread.Abort();
 					}
 				} finally {
-					heart = null;
+					pollingThread = null;
 				}
 			}
 		}
@@ -502,11 +502,11 @@ namespace SFCardViewer {
 			}
 		}
 		public void Reset() {
-			// Call Reset only after Start, because heart must be non-null. A second call before
+			// Call Reset only after Start, because pollingThread must be non-null. A second call before
 			// the thread clears resetFlag does not interrupt again.
 			if(!resetFlag) {
 				resetFlag = true;
-				heart.Interrupt();
+				pollingThread.Interrupt();
 			}
 		}
 		private void PollingTimeout(Object state) {
