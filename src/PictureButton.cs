@@ -66,8 +66,8 @@ namespace SFCardViewer
             {
                 Image = getImage(0);
                 mouse_flag = false;
-                if (MyEvent != null)
-                    MyEvent(sender, e);
+                if (click_event != null)
+                    click_event(sender, e);
             }
         }
 
@@ -95,8 +95,8 @@ namespace SFCardViewer
         /// </summary>
         public new EventHandler Click
         {
-            get { return MyEvent; }
-            set { MyEvent = value; }
+            get { return click_event; }
+            set { click_event = value; }
         }
 
         public FlatStyle FlatStyle
@@ -109,7 +109,7 @@ namespace SFCardViewer
         private FlatStyle flat_style;
         private bool mouse_flag;
         private ImageList image_list;
-        private event EventHandler MyEvent;
+        private event EventHandler click_event;
 
         private new Image Image
         {
