@@ -525,24 +525,17 @@ namespace SFCardViewer {
 		}
 		/* バージョン情報からバージョンを文字列に変換 */
 		private string  VersionChange(uint version) {
-			double version_num;
-
 			// Example: 123 becomes "1.23".
-			version_num = (double)version / 100;
-			return string.Format("{0,3:F2}", version_num);
+			return string.Format("{0,3:F2}", (double)version / 100);
 		}
 		private string  FeliCaLibVersionChange(uint version) {
-			double version_num;
-
 			// Values below 1000 use two decimals, so 250 gives "2.50". Larger values use three, so
 			// 1234 gives "1.234".
 			if (version < 1000)
 			{
-				version_num = (double)version / 100;
-				return string.Format("{0,3:F2}", version_num);
+				return string.Format("{0,3:F2}", (double)version / 100);
 			} else {
-				version_num = (double)version / 1000;
-				return string.Format("{0,3:F3}", version_num);
+				return string.Format("{0,3:F3}", (double)version / 1000);
 			}
 		}
 		/* FeliCa ライブラリのバージョンを文字列で返す */
