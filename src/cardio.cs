@@ -292,7 +292,7 @@ namespace SFCardViewer {
 		/// ポーリングスタート multi-thread
 		/// </summary>
 		public void PollingStart() {
-			byte[] temp = new byte[4];
+			byte[] historyCountBytes = new byte[4];
 
 			while(!stopFlag) {
 				try {
@@ -339,7 +339,7 @@ namespace SFCardViewer {
 										FeliCaIO.ClearErrorCodes();
 
 										//グローバルヒストリリストの要素数の取得
-										if (FeliCaIO.GetCountOfHistoryList(temp) == 0) {
+										if (FeliCaIO.GetCountOfHistoryList(historyCountBytes) == 0) {
 											//エラーコード取得
 											ErrorCodes = FeliCaIO.SFCVError.GETCOUNTOFHISTORYERROR.ToString("D");
 											//GetHistory error
@@ -355,7 +355,7 @@ namespace SFCardViewer {
 										}
 										// This uses the first two bytes in machine byte order. For
 										// example, 05 00 gives 5 on little-endian Windows.
-										readBlockCount = BitConverter.ToInt16(temp, 0);
+										readBlockCount = BitConverter.ToInt16(historyCountBytes, 0);
 
 										/* 利用履歴の読み込み */
 										historyList = new StrHistoryList[readBlockCount];
