@@ -334,11 +334,10 @@ namespace SFCardViewer
 		}
 
 		/// <summary>
-		/// ポーリングを止め、ライブラリを解放する
+		/// ポーリングを止め、ライブラリを解放する (Dispose がポーリングを止める)
 		/// </summary>
 		private void MainForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
-			cardIO.Stop();
 			cardIO.Dispose();
 		}
 
